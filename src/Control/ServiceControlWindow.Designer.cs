@@ -1,0 +1,140 @@
+namespace Solrovan.CurplayTransmitter.Control
+{
+    partial class ServiceControlWindow
+    {
+        private bool _disposed = false;
+
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (_disposed)
+                return;
+            if (disposing && (components != null))
+                components.Dispose();
+
+            _disposed = true;
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ServiceControlWindow));
+            this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.startToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.stopToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.registerLogEventSourceCheckBox = new System.Windows.Forms.ToolStripMenuItem();
+            this.notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
+            this.updateTimer = new System.Windows.Forms.Timer(this.components);
+            this.closedMenu = new System.Windows.Forms.ToolStripMenuItem();
+            this.saveMenu = new System.Windows.Forms.ToolStripMenuItem();
+            this.contextMenuStrip1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // contextMenuStrip1
+            // 
+            this.contextMenuStrip1.BackColor = System.Drawing.SystemColors.MenuBar;
+            this.contextMenuStrip1.Font = new System.Drawing.Font("Tahoma", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(1)));
+            this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.startToolStripMenuItem,
+            this.stopToolStripMenuItem,
+            this.registerLogEventSourceCheckBox,
+            this.saveMenu,
+            this.closedMenu});
+            this.contextMenuStrip1.Name = "contextMenuStrip1";
+            this.contextMenuStrip1.Size = new System.Drawing.Size(287, 117);
+            // 
+            // startToolStripMenuItem
+            // 
+            this.startToolStripMenuItem.Name = "startToolStripMenuItem";
+            this.startToolStripMenuItem.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.S)));
+            this.startToolStripMenuItem.Size = new System.Drawing.Size(286, 24);
+            this.startToolStripMenuItem.Text = "Start service";
+            this.startToolStripMenuItem.Click += new System.EventHandler(this.startToolStripMenuItem_Click);
+            // 
+            // stopToolStripMenuItem
+            // 
+            this.stopToolStripMenuItem.Name = "stopToolStripMenuItem";
+            this.stopToolStripMenuItem.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O)));
+            this.stopToolStripMenuItem.Size = new System.Drawing.Size(286, 24);
+            this.stopToolStripMenuItem.Text = "Stop service";
+            this.stopToolStripMenuItem.Click += new System.EventHandler(this.stopToolStripMenuItem_Click);
+            // 
+            // registerLogEventSourceCheckBox
+            // 
+            this.registerLogEventSourceCheckBox.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
+            this.registerLogEventSourceCheckBox.CheckOnClick = true;
+            this.registerLogEventSourceCheckBox.Font = new System.Drawing.Font("Tahoma", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(1)));
+            this.registerLogEventSourceCheckBox.Name = "registerLogEventSourceCheckBox";
+            this.registerLogEventSourceCheckBox.Size = new System.Drawing.Size(286, 24);
+            this.registerLogEventSourceCheckBox.Text = "Remove the logging source when stopping service";
+            this.registerLogEventSourceCheckBox.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
+            // 
+            // notifyIcon
+            // 
+            this.notifyIcon.BalloonTipText = "The service control window is minimized to the toolbar";
+            this.notifyIcon.BalloonTipTitle = "Solrovan II Curplay Transmit Service";
+            this.notifyIcon.ContextMenuStrip = this.contextMenuStrip1;
+            this.notifyIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon.Icon")));
+            this.notifyIcon.Text = "Solrovan II Curplay Transmit Service";
+            this.notifyIcon.Visible = true;
+            // 
+            // updateTimer
+            // 
+            this.updateTimer.Enabled = true;
+            this.updateTimer.Interval = 1;
+            this.updateTimer.Tick += new System.EventHandler(this.updateTimer_Tick);
+            // 
+            // closedMenu
+            // 
+            this.closedMenu.Font = new System.Drawing.Font("Tahoma", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(1)));
+            this.closedMenu.Name = "closedMenu";
+            this.closedMenu.Size = new System.Drawing.Size(286, 24);
+            this.closedMenu.Text = "Close";
+            this.closedMenu.Click += new System.EventHandler(this.closedMenu_Click);
+            // 
+            // saveMenu
+            // 
+            this.saveMenu.Name = "saveMenu";
+            this.saveMenu.Size = new System.Drawing.Size(286, 24);
+            this.saveMenu.Text = "Save attempted broadcasted commercials";
+            this.saveMenu.Click += new System.EventHandler(this.saveMenu_Click);
+            // 
+            // ServiceControlWindow
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(9F, 20F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoSize = true;
+            this.ClientSize = new System.Drawing.Size(284, 81);
+            this.Font = new System.Drawing.Font("Tahoma", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(1)));
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.Margin = new System.Windows.Forms.Padding(5, 4, 5, 4);
+            this.MaximizeBox = false;
+            this.Name = "ServiceControlWindow";
+            this.ShowIcon = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Solrovan II Curplay Transmit Service";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Control_FormClosing);
+            this.Load += new System.EventHandler(this.Control_Load);
+            this.contextMenuStrip1.ResumeLayout(false);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+
+        private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
+        private System.Windows.Forms.ToolStripMenuItem closedMenu;
+        private System.Windows.Forms.ToolStripMenuItem startToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem stopToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem registerLogEventSourceCheckBox;
+        private System.Windows.Forms.ToolStripMenuItem saveMenu;
+        private System.Windows.Forms.Timer updateTimer;
+        private System.Windows.Forms.NotifyIcon notifyIcon;
+
+    }
+}
