@@ -6,7 +6,7 @@ using Solrovan.CurplayTransmitter.Utils;
 
 namespace Solrovan.CurplayTransmitter.Service
 {
-    public class CurplayTransmitService : ServiceBase
+    public partial class CurplayTransmitService : ServiceBase
     {
         // Static/Constants //
 
@@ -32,8 +32,6 @@ namespace Solrovan.CurplayTransmitter.Service
                 SERVICE_NAME = DEFAULT_SERVICE_NAME;
             }
         }
-
-        private Transmitter _transmitter;
 
         /// <summary>
         /// Returns null when the service is not installed or the query fails for any reason.
@@ -72,24 +70,6 @@ namespace Solrovan.CurplayTransmitter.Service
         {
             var controller = new ServiceController(SERVICE_NAME);
             controller.Stop();
-        }
-
-        public CurplayTransmitService()
-        {
-            ServiceName = CurplayTransmitService.SERVICE_NAME;
-        }
-
-        protected override void OnStart(string[] args)
-        {
-            // Config.Instance must already be assigned when the service starts.
-            _transmitter = new Transmitter(Solrovan.CurplayTransmitter.Common.Config.Instance);
-        }
-
-        protected override void OnStop()
-        {
-            // This assumes OnStart has run and created the transmitter.
-            _transmitter.Dispose();
-            _transmitter = null;
         }
     }
 }

@@ -3,13 +3,13 @@ using Solrovan.CurplayTransmitter.Common;
 
 namespace Solrovan.CurplayTransmitter.Service
 {
-    class CurplayTransmitService : ServiceBase
+    partial class CurplayTransmitService : ServiceBase
     {
         public CurplayTransmitService()
         {
             // The name must match the registered service for the service control manager to
             // dispatch to it.
-            ServiceName = ServiceInstaller.GetCurplayTransmitService();
+            ServiceName = CurplayTransmitService.SERVICE_NAME;
         }
 
         private Common.Transmitter _transmitter;

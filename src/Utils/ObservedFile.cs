@@ -1,255 +1,261 @@
-using Solrovan.CurplayTransmitter.Common;
 using System;
 using System.IO;
-using System.Security.Permissions;
 using System.Text;
+using System.Threading;
 
 namespace Solrovan.CurplayTransmitter.Utils
 {
     /// <summary>
-    /// Represents a file system observer, designed to
-    /// watch for changes in a file on the file system.
-    /// Unlike FileWatcher and FileSystemWatcher, this
-    /// class always contains the last content of the
-    /// observed file and detects changes in the
-    /// file by comparing its content.
+    /// Keeps the latest text of one file under _sync. A background thread reloads it on a timer or
+    /// when FileSystemWatcher reports a write. Listeners get OnChanged only when the text differs.
     /// </summary>
     public class ObservedFile : IDisposable
     {
-        /// <summary>
-        /// Creates a new file system watcher and sets its properties.
-        /// </summary>
-        [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
-        public ObservedFile(string path, Encoding encoding)
-        {
-            // Get filename
-            var fileName = Path.GetFileName(path);
+        // Відстеження файлу - MT - safe
+        public static readonly TimeSpan QUICK_RELOAD_DELAY     = TimeSpan.FromSeconds(1);
+        public static readonly int      QUICK_RETRY_COUNT      = 3;
+        public static readonly TimeSpan ERROR_RELOAD_DELAY     = TimeSpan.FromSeconds(10);
+        public static readonly TimeSpan DEFAULT_RELOAD_DELAY   = TimeSpan.FromSeconds(60);
 
-            // Update private variable
-            _path = Path.GetDirectoryName(path);
-            _fileName = fileName;
+        TimeSpan _reloadDelay;
+        String _fileName;
+        Encoding _encoding;
+        DateTime _fileTime;
+
+        private readonly Object _sync = new Object();
+        private String _content;
+        private FileSystemWatcher _watcher;
+        private Thread _watcherThread;
+        private Exception _lastError;
+        private int _retryCount;
+
+        public event EventHandler<ObservedFileChangedEventArgs> OnChanged;
+        public event ErrorEventHandler OnError;
+
+        public ObservedFile(String fileName, Encoding encoding)
+            : this(fileName, encoding, DEFAULT_RELOAD_DELAY)
+        { }
+
+        public ObservedFile(String fileName, Encoding encoding, TimeSpan reloadDelay)
+        {
+            // The path is made absolute so that Path.GetDirectoryName in Reload gives a real
+            // directory for the watcher even when a bare file name is passed.
+            _fileName = Path.GetFullPath(fileName);
+            _reloadDelay = reloadDelay;
             _encoding = encoding;
-
-            // Gets or sets the path of the directory to watch
-            _fileSystemWatcher = new FileSystemWatcher(_path);
-
-            // Gets or sets the types of changes to watch for
-            _fileSystemWatcher.NotifyFilter = NotifyFilters.Attributes | NotifyFilters.CreationTime | NotifyFilters.DirectoryName | NotifyFilters.FileName |
-                                              NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.Security | NotifyFilters.Size;
-            _fileSystemWatcher.IncludeSubdirectories = false;
-            // 4096 bytes is the smallest buffer FileSystemWatcher accepts; a burst of changes can
-            // overflow it and raise Error.
-            _fileSystemWatcher.InternalBufferSize = 4096;
-
-            // Watch only the observed file
-            _fileSystemWatcher.Filter = _fileName;
-
-            // Subscribe to events
-            _fileSystemWatcher.Error += FileSystemWatcher_Error;
-            _fileSystemWatcher.Changed += FileSystemWatcher_Changed;
+            _watcherThread = new Thread(this.WatcherAction);
+            // This is a background thread so it never keeps the process alive on exit.
+            _watcherThread.IsBackground = true;
         }
 
-        /// <summary>
-        /// Gets path of observed file
-        /// </summary>
-        public string FileName
+        public String FileName
         {
-            // A null file name gives a null path, so Exists() reports false.
-            get { return _fileName == null ? null : Path.Combine(_path, _fileName); }
-        }
-
-        /// <summary>
-        /// Gets whether file system watcher is enabled or not
-        /// </summary>
-        public bool IsRunnig
-        {
-            get;
-            private set;
-        }
-
-        /// <summary>
-        /// Contains the last content of observed file
-        /// </summary>
-        public string Content
-        {
-            get;
-            private set;
-        }
-
-        #region IDisposable
-
-        private bool _disposed;
-
-        /// <summary>
-        /// Releases all the resources used by this class 
-        /// </summary>
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        public void Dispose(bool disposing)
-        {
-            if (_disposed)
-                return;
-
-            if (disposing)
+            get
             {
-                _fileSystemWatcher.Dispose();
+                return _fileName;
             }
-
-            _disposed = true;
         }
-        #endregion
 
-        #region FileSystemWatcher
-
-        [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
         public void StartWatcher()
         {
-            // Enabling the watcher twice is a no-op; the first start also loads the file right
-            // away.
-            if (_fileSystemWatcher.EnableRaisingEvents == false)
+            try
             {
-                _fileSystemWatcher.EnableRaisingEvents = true;
-                IsRunnig = true;
-                // The file is read once here so that Content is filled without waiting for the
-                // first change event.
+                // The first load runs on the caller's thread. A failure here is only logged, and
+                // the thread still starts so that the retry loop can pick the file up later.
                 Reload();
             }
+            catch(Exception ex)
+            {
+                Common.Log.Write(ex.ToString(), Common.LogType.Error);
+            }
+
+            _watcherThread.Start();
         }
 
-        [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
         public void StopWatcher()
-
         {
-            if (_fileSystemWatcher.EnableRaisingEvents)
-
+            lock(_sync)
             {
-                _fileSystemWatcher.EnableRaisingEvents = false;
-                IsRunnig = false;
+                if (_watcher != null)
+                    _watcher.Dispose();
+                _watcher = null;
+                _watcherThread = null;
             }
         }
 
-        /// <summary>
-        /// Handles changes to observed file
-        /// </summary> 
-        private void FileSystemWatcher_Changed(object sender, FileSystemEventArgs e)
-
+        void WatcherAction()
         {
-            // Writing a file usually raises several Changed events; Reload raises OnChanged only
-            // when the content is really different.
-            Reload();
-        }
-
-        /// <summary>
-        /// Handles errors related to observing file changes
-        /// </summary>
-        private void FileSystemWatcher_Error(object sender, ErrorEventArgs e)
-        {
-            // Call event listeners
-            if (OnError != null)
-            {
-                OnError(this, e);
-            }
-        }
-
-        #endregion
-
-        #region Observation Methods
-
-        /// <summary>
-        /// Loads the last content of the file and calls event listeners if the content has changed since the last load
-        /// </summary>
-        public void Reload()
-        {
-            // Exceptions other than IOException make the loop try again with no delay or limit; an
-            // IOException is logged and ends the reload.
             while (true)
             {
                 try
                 {
-                    Log.Write("Reload file config");
-                    // A missing file gives null content, which counts as a change against text
-                    // that was loaded earlier.
-                    var newContent = Exists() ? File.ReadAllText(FileName, _encoding) : null;
+                    lock (_sync)
+                    {
+                        if (_lastError != null)
+                        {
+                            // _retryCount and _lastError are cleared only when new content is
+                            // stored in Reload.
+                            ++_retryCount;
 
-                    if (Content != newContent)
-                    {  // Save new content
-                        Content = newContent;
-                        // When the file is gone, the current time stands in for the last write
-                        // time.
-                        LastWriteTime = Exists() ? File.GetLastWriteTime(FileName) : DateTime.Now;
-                        if (OnChanged != null)
-                            OnChanged(this, new ObservedFileChangedEventArgs
+                            if (_retryCount > QUICK_RETRY_COUNT)
                             {
-                                LastWriteTime =LastWriteTime,
-                                Content = Content
-                            });
+                                Monitor.Wait(_sync, ERROR_RELOAD_DELAY);
+                            }
+                            else
+                            {
+                                Monitor.Wait(_sync, QUICK_RELOAD_DELAY);
+                            }
+                        }
+                        else
+                        {
+                            // A zero delay means no periodic reload, only reloads pulsed by the
+                            // watcher.
+                            if (_reloadDelay == TimeSpan.Zero)
+                            {
+                                Monitor.Wait(_sync);
+                            }
+                            else
+                            {
+                                Monitor.Wait(_sync, _reloadDelay);
+                            }
+                        }
+
+                        // StopWatcher and Dispose clear _watcherThread, and the loop ends the next
+                        // time it wakes.
+                        if (_watcherThread != Thread.CurrentThread)
+                            break;
                     }
-                    Log.Write("Reload file config done");
-                    return;
+
+                    Reload();
                 }
-                catch (IOException ex)
+                catch (ThreadInterruptedException)
                 {
-                    Log.Write(ex.ToString() + Environment.NewLine + ex.StackTrace, LogType.Error);
-                    return;
+                    break;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Common.Log.Write(ex.ToString(), Common.LogType.Error);
                 }
             }
         }
 
-        #endregion
-
-        #region File Access
-
-        /// <summary>
-        /// Returns a value indicating whether observed file exists
-        /// </summary>
-        public bool Exists()
+        public void Dispose()
         {
-            // Return if file exists
-            return FileName != null && File.Exists(FileName);
+            lock (_sync)
+            {
+                if (_watcher != null)
+                    _watcher.Dispose();
+                _watcherThread = null;
+            }
         }
 
-        #endregion
+        public String Content
+        {
+            get
+            {
+                lock (_sync)
+                {
+                    return _content;
+                }
+            }
+        }
 
-        #region File Access DateTime
+        void Reload()
+        {
+            // Чтение файла
+            try
+            {
+                // The write time is compared first so an untouched file is not read again.
+                // _fileTime starts at default(DateTime), so the first call always reads.
+                var lastWriteTime = File.GetLastWriteTimeUtc(_fileName);
 
-        /// <summary>
-        /// Returns a value indicating the last write access (DateTime)
-        /// </summary>
-        public DateTime LastWriteTime { get; set; }
-        #endregion
+                if (_fileTime == lastWriteTime)
+                    return;
 
-        #region Properties
-        private readonly FileSystemWatcher _fileSystemWatcher;
+                var content = File.ReadAllText(_fileName, _encoding);
 
-        private readonly string _path = "";
+                lock (_sync)
+                {
+                    _fileTime = lastWriteTime;
+                    _fileTime = File.GetLastWriteTimeUtc(_fileName);
 
-        private readonly string _fileName;
-        private readonly Encoding _encoding;
-        #endregion
+                    // Text identical to what is stored raises no event, for example when the file
+                    // is only touched.
+                    if (String.Equals(content, _content))
+                        return;
 
-        #region Events
+                    _content = content;
+                    _lastError = null;
+                    _retryCount = 0;
+                }
 
-        public delegate void ObservedFileChangedHandler(object sender, ObservedFileChangedEventArgs e);
-        public delegate void ObservedFileErrorHandler(object sender, ErrorEventArgs e);
+                lock (_sync)
+                {
+                    // The watcher is created only after a successful read. It is created again
+                    // after an error has disposed it.
+                    if (_watcher == null)
+                    {
+                        _watcher = new FileSystemWatcher(Path.GetDirectoryName(_fileName), Path.GetFileName(_fileName));
+                        _watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Size | NotifyFilters.CreationTime;
+                        _watcher.Changed += OnWatcherChanged;
+                        _watcher.Error += OnWatcherError;
+                        _watcher.EnableRaisingEvents = true;
+                    }
+                }
 
-        /// <summary>
-        /// Occurs when the content of observed file changes
-        /// </summary>
-        public event EventHandler<ObservedFileChangedEventArgs> OnChanged;
+                // The event is raised outside the lock, so other threads can read Content while
+                // handlers run.
+                if(OnChanged != null)
+                    OnChanged(this, new ObservedFileChangedEventArgs() { LastWriteTime = lastWriteTime, Content = content });
+            }
+            catch (IOException ex)
+            {
+                // Dropping the watcher and recording the error switches the loop to the retry
+                // delays.
+                lock (_sync)
+                {
+                    if (_watcher != null)
+                    {
+                        _watcher.Dispose();
+                        _watcher = null;
+                    }
 
-        /// <summary>
-        /// Occurs when an error occurs while observing file changes
-        /// </summary>
-        public event ErrorEventHandler OnError;
+                    _lastError = ex;
+                }
 
-        #endregion
+                if(OnError != null)
+                    OnError(this, new ErrorEventArgs(ex));
+            }
+        }
 
+        void OnWatcherChanged(object sender, FileSystemEventArgs e)
+        {
+            // The pulse comes from a new thread after 100 ms, giving the writer time to finish.
+            // Changed may fire several times for one save, and each time starts its own thread.
+            new Thread((ThreadStart)delegate
+            {
+                Thread.Sleep(100);
+
+                lock(_sync)
+                    Monitor.Pulse(_sync);
+            }).Start();
+        }
+
+        void OnWatcherError(object sender, ErrorEventArgs e)
+        {
+            lock (_sync)
+            {
+                // Errors from a watcher that has already been replaced or disposed are ignored.
+                if (_watcher != sender)
+                    return;
+
+                _watcher.Dispose();
+                _watcher = null;
+                _lastError = e.GetException();
+            }
+
+            if(OnError != null)
+                OnError(this, new ErrorEventArgs(e.GetException()));
+        }
     }
 }
