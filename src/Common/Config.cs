@@ -97,5 +97,27 @@ namespace Solrovan.CurplayTransmitter.Common
                 return _ini;
             }
         }
+
+        /// <summary>
+        /// Poll interval of the control window, in ms: [Control] TimerInterval, 1000 when absent.
+        /// </summary>
+        public int TimerInterval
+        {
+            get
+            {
+                return _ini["Control"]["TimerInterval"].AsInt ?? 1000;
+            }
+        }
+
+        /// <summary>
+        /// The companion tool started once the services run: [Alert2Creators] StartCmdFile.
+        /// </summary>
+        public String A2CStartCmdFile
+        {
+            get
+            {
+                return _ini["Alert2Creators"]["StartCmdFile"].AsString;
+            }
+        }
     }
 }
