@@ -1,7 +1,10 @@
 using Solrovan.CurplayTransmitter.Common;
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
+using Solrovan.CurplayTransmitter.Helpers;
 
 namespace Solrovan.CurplayTransmitter.Control
 {
@@ -160,6 +163,42 @@ namespace Solrovan.CurplayTransmitter.Control
             // Uninstalls after both services are stopped; the tray checkbox decides whether the
             // logging source is removed as well.
             ServiceInstaller.UninstallService(registerLogEventSourceCheckBox.Checked);
+        }
+
+        private void closedMenu_Click(object sender, EventArgs e)
+        {
+            // Control_FormClosing decides whether this only minimizes or ends the program.
+            Close();
+        }
+
+        /// <summary>
+        /// Saves the commercials (TYPE C or Р) of the on-air list as an ELEM_LIST document; with
+        /// [Xml] PlayerName set, only that player's items, as the Transmitter filters them.
+        /// </summary>
+        private void saveMenu_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                string playerName = Config.Instance.Ini["Xml"]["PlayerName"].AsString;
+                var commercials = XDocument.Load(Config.Instance.Ini["Xml"]["Source"].AsString)
+                    .Elements("ELEM_LIST").Elements("ELEM")
+                    .Where(elem => playerName.IsNullOrEmpty() || elem.Attribute("PLAYER_NAME")?.Value == playerName)
+                    .Where(elem => new[] { "C", "Р" }.Contains((elem.Element("TYPE")?.Value ?? "").Trim()))
+                    .ToList();
+
+                using (var dialog = new SaveFileDialog { Filter = "XML (*.xml)|*.xml" })
+                {
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                    {
+                        new XDocument(new XElement("ELEM_LIST", commercials)).Save(dialog.FileName);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write("Не удалось сохранить рекламные блоки: " + ex.Message, LogType.Error);
+                MessageBox.Show(this, ex.Message, "Error");
+            }
         }
 
     }
