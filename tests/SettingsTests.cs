@@ -23,13 +23,14 @@ namespace Solrovan.CurplayTransmitter.Tests
         {
             var folder = new TestFolder();
             folder.WriteCurPlaying(TestFolder.Elem("playing", "M", "First"));
-            File.WriteAllText(folder.File("second.xml"), "<ELEM_LIST>" + TestFolder.Elem("playing", "M", "Second") + "</ELEM_LIST>");
+            var second = new TestFolder();
+            second.WriteCurPlaying(TestFolder.Elem("playing", "M", "Second"));
             var config = folder.Config("[Parameters]\ntext=%title%\n");
 
             using (new Transmitter(config))
             {
                 TestFolder.WaitFor(() => folder.ReadOutput() == "First", "the first source");
-                File.WriteAllText(folder.File("d2cptsvc.ini"), File.ReadAllText(folder.File("d2cptsvc.ini")).Replace(folder.CurPlaying, folder.File("second.xml")));
+                File.WriteAllText(folder.File("d2cptsvc.ini"), File.ReadAllText(folder.File("d2cptsvc.ini")).Replace(folder.CurPlaying, second.CurPlaying));
                 TestFolder.WaitFor(() => folder.ReadOutput() == "Second", "the new source");
             }
         }
