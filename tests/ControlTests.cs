@@ -1,3 +1,4 @@
+using System;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using Solrovan.CurplayTransmitter.Common;
@@ -12,7 +13,7 @@ namespace Solrovan.CurplayTransmitter.Tests
         [Fact]
         public void WindowShowsTheServiceAbsentAndClosesWhenNoneIsInstalled()
         {
-            Config.Instance = new TestFolder().Config("[Alert2Creators]\nService=Alert2Creators\n");
+            Config.Instance = new TestFolder().Config("");
 
             var window = new ServiceControlWindow();
             window.Show();
@@ -25,6 +26,8 @@ namespace Solrovan.CurplayTransmitter.Tests
 
             window.Close();
             Assert.True(window.IsDisposed);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace Solrovan.CurplayTransmitter.Common
 
         public static string GetAlert2CreatorsService()
         {
-            return Config.Instance.Ini["Alert2Creators"]["Service"].AsString;
+            return Config.Instance.Ini["Alert2Creators"]["Service"].AsString ?? "Alert2Creators";
         }
 
         /// <summary>
