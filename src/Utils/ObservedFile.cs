@@ -80,6 +80,7 @@ namespace Solrovan.CurplayTransmitter.Utils
                     _watcher.Dispose();
                 _watcher = null;
                 _watcherThread = null;
+                Monitor.Pulse(_sync);
             }
         }
 
@@ -93,8 +94,8 @@ namespace Solrovan.CurplayTransmitter.Utils
                     {
                         if (_lastError != null)
                         {
-                            // _retryCount and _lastError are cleared only when new content is
-                            // stored in Reload.
+                            // _retryCount and _lastError are cleared only when Reload reads the
+                            // file.
                             ++_retryCount;
 
                             if (_retryCount > QUICK_RETRY_COUNT)
@@ -145,7 +146,9 @@ namespace Solrovan.CurplayTransmitter.Utils
             {
                 if (_watcher != null)
                     _watcher.Dispose();
+                _watcher = null;
                 _watcherThread = null;
+                Monitor.Pulse(_sync);
             }
         }
 
@@ -173,16 +176,15 @@ namespace Solrovan.CurplayTransmitter.Utils
                     return;
 
                 var content = File.ReadAllText(_fileName, _encoding);
+                bool changed;
 
                 lock (_sync)
                 {
                     _fileTime = lastWriteTime;
-                    _fileTime = File.GetLastWriteTimeUtc(_fileName);
 
                     // Text identical to what is stored raises no event, for example when the file
                     // is only touched.
-                    if (String.Equals(content, _content))
-                        return;
+                    changed = !String.Equals(content, _content);
 
                     _content = content;
                     _lastError = null;
@@ -205,10 +207,10 @@ namespace Solrovan.CurplayTransmitter.Utils
 
                 // The event is raised outside the lock, so other threads can read Content while
                 // handlers run.
-                if(OnChanged != null)
+                if(changed && OnChanged != null)
                     OnChanged(this, new ObservedFileChangedEventArgs() { LastWriteTime = lastWriteTime, Content = content });
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 // Dropping the watcher and recording the error switches the loop to the retry
                 // delays.
