@@ -34,8 +34,8 @@ namespace Solrovan.CurplayTransmitter.Common {
 
 
         /// <summary>
-        /// Current template values. It is cleared and refilled on every pass, and only the send
-        /// thread touches it while holding _taskSync.
+        /// Current template values. It is cleared and refilled on every pass by the send thread,
+        /// and the output tasks read it; both only while holding _taskSync.
         /// </summary>
         Dictionary<string, string> _parameters = new Dictionary<string, string>();
         ElementType _elementType = ElementType.Unknown;
@@ -47,6 +47,7 @@ namespace Solrovan.CurplayTransmitter.Common {
         PlayingStatus _playingStatus;
 
         Thread _task;
+        EventHandler<ConfigChangedEventArgs> _configChangedHandler;
 
 
         Dictionary<string, string> _savedTextByPath = new Dictionary<string, string>();
@@ -58,7 +59,8 @@ namespace Solrovan.CurplayTransmitter.Common {
         /// </summary>
         public Transmitter(Config config) {
             _config = config;
-            _config.OnConfigChanged += (s, e) => OnConfigChanged();
+            _configChangedHandler = (s, e) => OnConfigChanged();
+            _config.OnConfigChanged += _configChangedHandler;
             OnConfigChanged();
             _task = new Thread(SendAction);
             _task.Start();
@@ -91,7 +93,13 @@ namespace Solrovan.CurplayTransmitter.Common {
         }
 
         public void Dispose() {
+            _config.OnConfigChanged -= _configChangedHandler;
             _task.Abort();
+            lock (_taskSync) {
+                if (_curplayingFile != null) {
+                    _curplayingFile.Dispose();
+                }
+            }
         }
 
         /// <summary>
@@ -122,6 +130,7 @@ namespace Solrovan.CurplayTransmitter.Common {
                         break;
                     } catch (Exception e) {
                         Log.Write("Непредвиденное исключение: " + e.Message, LogType.Info);
+                        Monitor.Wait(_taskSync, SEND_DELAY);
                     }
                 }
             }
@@ -307,7 +316,9 @@ namespace Solrovan.CurplayTransmitter.Common {
             }
             // Parameter values are URL-escaped before the URL is parsed, so titles containing & or
             // spaces do not break the query string.
-            url = ApplyParameters(url, urlEncoding: true);
+            lock (_taskSync) {
+                url = ApplyParameters(url, urlEncoding: true);
+            }
             Uri uri = null;
             try {
                 uri = new Uri(url);
@@ -325,9 +336,11 @@ namespace Solrovan.CurplayTransmitter.Common {
                     }
                     using (HttpClient httpClient = new HttpClient(handler)) {
                         Task<HttpResponseMessage> requestTask = httpClient.GetAsync(uri);
-                        // Waits at most SEND_TIMEOUT (10 s). If the request has not finished by
-                        // then, reading Result below blocks until it completes or fails.
-                        requestTask.Wait((int)SEND_TIMEOUT.TotalMilliseconds, cancellationToken);
+                        // Waits at most SEND_TIMEOUT (10 s); a request that has not finished by then
+                        // fails as timed out.
+                        if (!requestTask.Wait((int)SEND_TIMEOUT.TotalMilliseconds, cancellationToken)) {
+                            throw new TimeoutException();
+                        }
                         if (cancellationToken.IsCancellationRequested) {
                             return false;
                         }
@@ -381,7 +394,9 @@ namespace Solrovan.CurplayTransmitter.Common {
             if (content.IsNullOrWhiteSpace()) {
                 content = DEFAULT_TEMPLATE_CONTENT;
             }
-            content = ApplyParameters(content);
+            lock (_taskSync) {
+                content = ApplyParameters(content);
+            }
 
             // The last content written for each configured path is remembered, so unchanged text
             // is not rewritten every 60 seconds. The lock is needed because each output runs on
