@@ -68,6 +68,7 @@ namespace Solrovan.CurplayTransmitter.Control
                 // the tray icon keeps watching the services.
                 e.Cancel = true;
                 this.WindowState = FormWindowState.Minimized;
+                updateTimer.Start();
             }
             else
             {
@@ -93,6 +94,7 @@ namespace Solrovan.CurplayTransmitter.Control
                         Alert2Creatorsp.StartInfo.FileName = Config.Instance.A2CStartCmdFile;
                         Alert2Creatorsp.StartInfo.Arguments = "";
                         Alert2Creatorsp.Start();
+                        Alert2Creatorsp.Dispose();
                         _started = true;
                     }
                     // Each property is written only when its value differs, so a tick with no

@@ -40,8 +40,10 @@ namespace Solrovan.CurplayTransmitter.Service
         {
             try
             {
-                var service = new ServiceController(SERVICE_NAME);
-                return service.Status;
+                using (var service = new ServiceController(SERVICE_NAME))
+                {
+                    return service.Status;
+                }
             }
             catch
             {
