@@ -150,20 +150,50 @@ namespace Solrovan.CurplayTransmitter.Tests
             using (var transmitter = new Transmitter(folder.Config(PARAMETERS)))
             {
                 TestFolder.WaitFor(() => folder.ReadOutput() == "music Artist - T", "the output");
-                var errors = CountFormatErrors(logFile);
+                var errors = CountLogLines(logFile, "имеет неправильный формат");
 
                 File.WriteAllText(folder.CurPlaying, "<ELEM_LIST><ELEM STATUS=\"playing\">");
-                TestFolder.WaitFor(() => CountFormatErrors(logFile) > errors, "the format error in the log");
+                TestFolder.WaitFor(() => CountLogLines(logFile, "имеет неправильный формат") > errors, "the format error in the log");
                 Assert.Equal("T / music Artist - T", transmitter.ApplyParameters("%title% / %text%"));
             }
         }
 
-        static int CountFormatErrors(string logFile)
+        [Fact]
+        public void AnErrorThatRecursEveryPassWaitsForTheNextPass()
+        {
+            // Under Mono, Path refuses only NUL, so file_name fails on this value on every pass.
+            var folder = new TestFolder();
+            folder.WriteCurPlaying(TestFolder.Elem("playing", "M", "T"));
+            var logFile = Path.Combine(FileHelper.ServiceDirectory, string.Format(Log.FILE_NAME_PATTERN, DateTime.Now.ToString("yyyy.MM.dd")));
+            var errors = File.Exists(logFile) ? CountLogLines(logFile, "Непредвиденное исключение") : 0;
+            using (new Transmitter(folder.Config("[Parameters]\nbad=a\0b\ntext=%bad(file_name)%\n")))
+            {
+                TestFolder.WaitFor(() => CountLogLines(logFile, "Непредвиденное исключение") > errors, "the error in the log");
+                Thread.Sleep(1000);
+                Assert.InRange(CountLogLines(logFile, "Непредвиденное исключение") - errors, 1, 3);
+            }
+        }
+
+        [Fact]
+        public void ASourceThatCannotBeReadIsRetriedSoon()
+        {
+            // A folder in place of cur_playing.xml is refused as access denied.
+            var folder = new TestFolder();
+            Directory.CreateDirectory(folder.CurPlaying);
+            using (new Transmitter(folder.Config(PARAMETERS)))
+            {
+                Directory.Delete(folder.CurPlaying);
+                folder.WriteCurPlaying(TestFolder.Elem("playing", "M", "Late"));
+                TestFolder.WaitFor(() => folder.ReadOutput() == "music Artist - Late", "the output");
+            }
+        }
+
+        static int CountLogLines(string logFile, string text)
         {
             using (var stream = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))
             {
-                return reader.ReadToEnd().Split('\n').Count(line => line.Contains("имеет неправильный формат"));
+                return reader.ReadToEnd().Split('\n').Count(line => line.Contains(text));
             }
         }
 
