@@ -29,7 +29,7 @@ namespace Solrovan.CurplayTransmitter.Control
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.startToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.stopToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.registerLogEventSourceCheckBox = new System.Windows.Forms.ToolStripMenuItem();
+            this.removeLogEventSourceCheckBox = new System.Windows.Forms.ToolStripMenuItem();
             this.notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
             this.updateTimer = new System.Windows.Forms.Timer(this.components);
             this.closedMenu = new System.Windows.Forms.ToolStripMenuItem();
@@ -51,7 +51,7 @@ namespace Solrovan.CurplayTransmitter.Control
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.startToolStripMenuItem,
             this.stopToolStripMenuItem,
-            this.registerLogEventSourceCheckBox,
+            this.removeLogEventSourceCheckBox,
             this.saveMenu,
             this.closedMenu});
             this.contextMenuStrip1.Name = "contextMenuStrip1";
@@ -73,15 +73,15 @@ namespace Solrovan.CurplayTransmitter.Control
             this.stopToolStripMenuItem.Text = "Stop service";
             this.stopToolStripMenuItem.Click += new System.EventHandler(this.stopToolStripMenuItem_Click);
             // 
-            // registerLogEventSourceCheckBox
+            // removeLogEventSourceCheckBox
             // 
-            this.registerLogEventSourceCheckBox.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
-            this.registerLogEventSourceCheckBox.CheckOnClick = true;
-            this.registerLogEventSourceCheckBox.Font = new System.Drawing.Font("Tahoma", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(1)));
-            this.registerLogEventSourceCheckBox.Name = "registerLogEventSourceCheckBox";
-            this.registerLogEventSourceCheckBox.Size = new System.Drawing.Size(286, 24);
-            this.registerLogEventSourceCheckBox.Text = "Remove the logging source when stopping service";
-            this.registerLogEventSourceCheckBox.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
+            this.removeLogEventSourceCheckBox.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
+            this.removeLogEventSourceCheckBox.CheckOnClick = true;
+            this.removeLogEventSourceCheckBox.Font = new System.Drawing.Font("Tahoma", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(1)));
+            this.removeLogEventSourceCheckBox.Name = "removeLogEventSourceCheckBox";
+            this.removeLogEventSourceCheckBox.Size = new System.Drawing.Size(286, 24);
+            this.removeLogEventSourceCheckBox.Text = "Remove the logging source when stopping service";
+            this.removeLogEventSourceCheckBox.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
             // 
             // notifyIcon
             // 
@@ -214,7 +214,7 @@ namespace Solrovan.CurplayTransmitter.Control
         private System.Windows.Forms.ToolStripMenuItem closedMenu;
         private System.Windows.Forms.ToolStripMenuItem startToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem stopToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem registerLogEventSourceCheckBox;
+        private System.Windows.Forms.ToolStripMenuItem removeLogEventSourceCheckBox;
         private System.Windows.Forms.ToolStripMenuItem saveMenu;
         private System.Windows.Forms.Timer updateTimer;
         private System.Windows.Forms.NotifyIcon notifyIcon;

@@ -90,11 +90,11 @@ namespace Solrovan.CurplayTransmitter.Control
                     // Launches the companion tool only once per running period, not on every tick.
                     if (!_started)
                     {
-                        var Alert2Creatorsp = new Process();
-                        Alert2Creatorsp.StartInfo.FileName = Config.Instance.A2CStartCmdFile;
-                        Alert2Creatorsp.StartInfo.Arguments = "";
-                        Alert2Creatorsp.Start();
-                        Alert2Creatorsp.Dispose();
+                        var alert2CreatorsProcess = new Process();
+                        alert2CreatorsProcess.StartInfo.FileName = Config.Instance.A2CStartCmdFile;
+                        alert2CreatorsProcess.StartInfo.Arguments = "";
+                        alert2CreatorsProcess.Start();
+                        alert2CreatorsProcess.Dispose();
                         _started = true;
                     }
                     // Each property is written only when its value differs, so a tick with no
@@ -164,7 +164,7 @@ namespace Solrovan.CurplayTransmitter.Control
             ServiceInstaller.StopService(ServiceInstaller.GetCurplayTransmitService());
             // Uninstalls after both services are stopped; the tray checkbox decides whether the
             // logging source is removed as well.
-            ServiceInstaller.UninstallService(registerLogEventSourceCheckBox.Checked);
+            ServiceInstaller.UninstallService(removeLogEventSourceCheckBox.Checked);
         }
 
         private void closedMenu_Click(object sender, EventArgs e)
