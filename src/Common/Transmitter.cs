@@ -298,7 +298,6 @@ namespace Solrovan.CurplayTransmitter.Common {
             foreach (Utils.Ini.Section section in _config.Ini) {
                 Match m = _reIcecast.Match(section.Name);
                 if (m.Success) {
-                    string indexText = m.Groups["Index"].Value;
                     string url = section["Url"].AsString;
                     string login = section["Login"].AsString ?? "";
                     string password = section["Password"].AsString ?? "";
@@ -364,7 +363,6 @@ namespace Solrovan.CurplayTransmitter.Common {
             foreach (Utils.Ini.Section section in _config.Ini) {
                 Match m = _reText.Match(section.Name);
                 if (m.Success) {
-                    string indexText = m.Groups["Index"].Value;
                     string template = section["Template"].AsString;
                     string path = section["Path"].AsString;
                     string encoding = section["Encoding"].AsString ?? "UTF-8";

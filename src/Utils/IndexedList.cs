@@ -73,12 +73,11 @@ namespace Solrovan.CurplayTransmitter.Utils
 
         IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator()
         {
-            var copy = (ICollection<KeyValuePair<TKey, TValue>>)_dictionary;
             foreach (var key in _keys)
             {
                 // Each step searches the dictionary linearly, so enumerating key/value pairs costs
                 // O(n²).
-                yield return copy.First(pair => pair.Key.Equals(key));
+                yield return _dictionary.First(pair => pair.Key.Equals(key));
             }
         }
 
