@@ -30,11 +30,11 @@ namespace Solrovan.CurplayTransmitter.Service
             // A non-default name adds a suffix to the display name. For example,
             // "d2cptsvc_studio2" gives "Solrovan II Curplay Transmit Service (studio2)"; leading
             // '_', '-' and ' ' are trimmed.
-            if (instance != "d2cptsvc")
+            if (instance != CurplayTransmitService.DEFAULT_SERVICE_NAME)
             {
-                if (instance.StartsWith("d2cptsvc"))
+                if (instance.StartsWith(CurplayTransmitService.DEFAULT_SERVICE_NAME))
                 {
-                    instance = instance.Substring("d2cptsvc".Length);
+                    instance = instance.Substring(CurplayTransmitService.DEFAULT_SERVICE_NAME.Length);
                 }
 
                 instance = instance.TrimStart("_- ".ToArray());
